@@ -33,7 +33,7 @@ namespace WelriLio.WebTools.Contracts
                 exceptionMessage += Environment.NewLine + " Inner exception " + Environment.NewLine + ex.InnerException.Message;
             }
 
-            if (Config.Instance.GetValueFromConfig<bool>("errShowStackTrace", false))
+            if (Config.Instance.GetValueFromConfig("errShowStackTrace", false))
             {
                 if (!string.IsNullOrEmpty(ex.StackTrace))
                 {
