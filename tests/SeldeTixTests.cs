@@ -52,6 +52,32 @@ namespace WelriLioSeldeTix.Tests
         }
 
         [Fact]
+        public void FirewallRuleGoesThroughNetshAndItsErrorsAreReported()
+        {
+            var rules = Path.Combine(Environment.CurrentDirectory, "netsh-rules.txt");
+            File.Delete(rules);
+            var output = new StringWriter();
+            var console = Console.Out;
+            Console.SetOut(output);
+            try
+            {
+                FireWallConfigs.AddFirewallRule("Web \"app\"", "in", "8080,8081");
+                FireWallConfigs.AddFirewallRule("Bad", "in", "80 dir=out");
+                FireWallConfigs.AddFirewallRule("Sideways", "sideways", "80");
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+
+            Assert.Equal("name=Web app dir=in action=allow protocol=TCP localport=8080,8081\n", File.ReadAllText(rules));
+            Assert.Contains("Successfully added firewall rule: Web \"app\"", output.ToString());
+            Assert.Contains("Error adding firewall rule: invalid direction or port.", output.ToString());
+            Assert.Contains("Error adding firewall rule: A specified value is not valid:", output.ToString());
+            Assert.Contains("dir=sideways", output.ToString());
+        }
+
+        [Fact]
         public void MoveDirectoryMovesTheWholeTree()
         {
             var root = NewFolder("move");

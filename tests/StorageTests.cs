@@ -77,6 +77,20 @@ namespace WelriLioSeldeTix.Tests
         }
 
         [Fact]
+        public void FtpStorageMakesTheFiveCalls()
+        {
+            FiveCalls(StorageManagerFactory.CreateInstance("ftp"), "ftp-calls");
+        }
+
+        [Fact]
+        public void S3StorageMakesTheFiveCallsAndTakesATree()
+        {
+            var storage = StorageManagerFactory.CreateInstance("s3");
+            FiveCalls(storage, "s3-calls");
+            MirrorsTree(storage, "s3-mirror");
+        }
+
+        [Fact]
         public void UnknownStorageTypeGivesNull()
         {
             Assert.Null(StorageManagerFactory.CreateInstance("tape"));

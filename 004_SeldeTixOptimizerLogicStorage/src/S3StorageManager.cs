@@ -119,9 +119,7 @@ namespace SeldeTix.Optimizer.Logic.Storage
 
                 var ret = new List<string>();
 
-                // The first request is sent with a random GUID as its continuation token rather
-                // than none.
-                string token = Guid.NewGuid().ToString();
+                string token = null;
                 do
                 {
                     var request = new ListObjectsV2Request
@@ -134,7 +132,7 @@ namespace SeldeTix.Optimizer.Logic.Storage
 
                     ListObjectsV2Response response = free_client.ListObjectsV2(request);
 
-                    ret.AddRange(response.S3Objects.Select(obj => obj.Key));
+                    ret.AddRange(response.S3Objects?.Select(obj => obj.Key) ?? new string[0]);
 
                     token = response.NextContinuationToken;
                 } while (!string.IsNullOrEmpty(token));
