@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -37,7 +38,7 @@ namespace SeldeTix.Optimizer.Logic.Storage
                             return new LocalStorageManager();
 
                         case "web":
-                            return new WebAPIStorageManager("http://203.0.113.10/fm");
+                            return new WebAPIStorageManager(ConfigurationManager.AppSettings["WebStorageURL"] ?? "http://203.0.113.10/fm");
 
                         default:
                             throw new ArgumentException("Invalid storage type specified.");

@@ -70,14 +70,14 @@ namespace SeldeTix.Platforms.MultiServer.Helpers
 					StringBuilder mimeParts = new StringBuilder();
 					mimeParts.Append("--");
 					mimeParts.Append(boundary);
-					mimeParts.AppendLine();
+					mimeParts.Append("\r\n");
 					foreach (string key in Rheaders.AllKeys)
 					{
 						mimeParts.Append(key);
 						mimeParts.Append(": ");
-						mimeParts.AppendLine(Rheaders[key]);
+						mimeParts.Append(Rheaders[key] + "\r\n");
 					}
-					mimeParts.AppendLine();
+					mimeParts.Append("\r\n");
 					rheader = Encoding.UTF8.GetBytes(mimeParts.ToString());
 					// Data must be set and seekable here, because reading Data.Length on a null or
 					// non-seekable stream throws.
