@@ -10,7 +10,7 @@ namespace WelriLioSeldeTix.Tests
 {
     public class SeldeTixTests
     {
-        private static string NewFolder(string name)
+        internal static string NewFolder(string name)
         {
             var path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "work", name);
             if (Directory.Exists(path))
@@ -80,15 +80,11 @@ namespace WelriLioSeldeTix.Tests
         [Fact]
         public void MoveDirectoryMovesTheWholeTree()
         {
-            var root = NewFolder("move");
-            var source = Path.Combine(root, "source");
-            Directory.CreateDirectory(Path.Combine(source, "sub"));
-            File.WriteAllText(Path.Combine(source, "a.txt"), "a");
-            File.WriteAllText(Path.Combine(source, "sub", "b.txt"), "b");
-            var destination = Path.Combine(root, "destination");
+            var source = StorageTests.NewTree("move");
+            var destination = NewFolder("moved");
 
             IOHelpers.MoveDirectory(source, destination);
-            IOHelpers.MoveDirectory(Path.Combine(root, "missing"), destination);
+            IOHelpers.MoveDirectory(source, destination);
 
             Assert.False(Directory.Exists(source));
             Assert.Equal("a", File.ReadAllText(Path.Combine(destination, "a.txt")));

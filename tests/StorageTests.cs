@@ -11,11 +11,7 @@ namespace WelriLioSeldeTix.Tests
     {
         internal static string NewTree(string name)
         {
-            var root = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "work", name);
-            if (Directory.Exists(root))
-            {
-                Directory.Delete(root, true);
-            }
+            var root = SeldeTixTests.NewFolder(name);
             Directory.CreateDirectory(Path.Combine(root, "sub"));
             File.WriteAllText(Path.Combine(root, "a.txt"), "a");
             File.WriteAllText(Path.Combine(root, "sub", "b.txt"), "b");

@@ -63,7 +63,7 @@ namespace WelriLioSeldeTix.Tests
                 var data = client.PostFileAction<JObject>("Files", "Upload", file, true);
                 Assert.Equal(1, (int)data["file"]);
                 Assert.Equal("YOUR_SECURITY_KEY", (string)data["srqK"]);
-                Assert.Equal(1, (int)client.PostFileStaticResponse<JObject>("/api/Files/Upload", file).Data["file"]);
+                Assert.Equal(1, (int)client.PostFileActionResponse<JObject>("Files", "Upload", file).Data["file"]);
                 Assert.Null(client.PostFileStatic<JObject>("/missing", file));
             }
         }
