@@ -119,6 +119,10 @@ namespace WelriLioSeldeTix.Tests
             var storage = StorageManagerFactory.CreateInstance("web");
             StorageTests.FiveCalls(storage, "web-calls");
             StorageTests.MirrorsTree(storage, "web-mirror");
+
+            var file = Path.Combine(StorageTests.NewTree("web-failed"), "a.txt");
+            Assert.False(new WebAPIStorageManager(Host + "nothere").UploadFile(file, "x/a.txt"));
+            Assert.False(new WebAPIStorageManager("http://127.0.0.1:1/fm").UploadFile(file, "x/a.txt"));
         }
     }
 }
