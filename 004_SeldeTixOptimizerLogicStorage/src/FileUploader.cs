@@ -20,7 +20,9 @@ namespace SeldeTix.Optimizer.Logic.Storage
                 var files = new List<byte[]> { File.ReadAllBytes(localFilePath) };
                 var response = new MultiPartFormUpload().Upload(url, new NameValueCollection(), new NameValueCollection(), files, client, "file");
                 if (response == null || response.HttpStatusCode != HttpStatusCode.OK)
+                {
                     throw new WebException($"Upload to {url} failed: {response?.HttpStatusCode} {response?.ResponseBody}");
+                }
                 return response;
             }
         }
