@@ -36,6 +36,11 @@ namespace WelriLioSeldeTix.Tests
                 var secureGet = client.GetStatic<Dictionary<string, string>>("api/Items/Find", new Dictionary<string, object> { { "x", "1" } }, true);
                 Assert.Equal("YOUR_SECURITY_KEY", secureGet["srqK"]);
                 Assert.Equal("1", client.PostStatic<Dictionary<string, string>>("/api/Items/Save", new Dictionary<string, object> { { "x", "1" } })["x"]);
+
+                // With no parameters the key is still sent, and the shared NoParams is left empty.
+                Assert.Equal("YOUR_SECURITY_KEY", client.GetAction<Dictionary<string, string>>("Items", "Find", null, true)["srqK"]);
+                Assert.Equal("YOUR_SECURITY_KEY", client.PostAction<Dictionary<string, string>>("Items", "Save", ModernAPIClient.NoParams, true)["srqK"]);
+                Assert.Empty(ModernAPIClient.NoParams);
             }
         }
 

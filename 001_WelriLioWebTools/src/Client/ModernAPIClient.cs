@@ -167,7 +167,9 @@ namespace WelriLio.WebTools.Client
                 string targetUrl = EndPointHost + staticRoute;
                 if (Secure)
                 {
-                    // SecureRequest is given the caller's own dictionary, not a copy.
+                    // SecureRequest is given a copy, so the caller's dictionary (or the shared
+                    // NoParams) is left as it was.
+                    parameters = new Dictionary<string, object>(parameters);
                     Security.SecureRequest(parameters);
                 }
 
@@ -253,16 +255,16 @@ namespace WelriLio.WebTools.Client
                 staticRoute = URLHelpers.VerifyStartingRouteWithSlash(staticRoute);
 
                 string targetUrl = EndPointHost + staticRoute;
-                // The security data is added only when there is at least one parameter. With null
-                // or empty parameters the GET goes out with no query string and no security data,
-                // even when Secure is true.
+                // The security data goes into a copy of the parameters, which may be null or
+                // empty. Without parameters the GET goes out with no query string.
+                if (Secure)
+                {
+                    parameters = new Dictionary<string, object>(parameters ?? NoParams);
+                    Security.SecureRequest(parameters);
+                }
+
                 if (parameters is { Count: > 0 })
                 {
-                    if (Secure)
-                    {
-                        Security.SecureRequest(parameters);
-                    }
-
                     // Uses "&" when the route already has its own query, otherwise "?".
                     var t = targetUrl.Contains("?") == false ? "?" : "&";
                     var query = URLHelpers.ToQueryString(parameters);
