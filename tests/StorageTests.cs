@@ -52,7 +52,7 @@ namespace WelriLioSeldeTix.Tests
 
             log.Clear();
             StorageManagerFactory.UploadDirectory(tree, folder, storage, log, true);
-            Assert.Equal("*>:" + folder + "/a.txt\n>>:" + folder + "/sub\n", log.ToString().Replace("\r", ""));
+            Assert.Equal("*>:" + folder + "/a.txt\n>>:" + folder + "/sub\n*>:" + folder + "/sub/b.txt\n", log.ToString().Replace("\r", ""));
         }
 
         [Fact]

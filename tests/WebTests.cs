@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using Newtonsoft.Json.Linq;
 using SeldeTix.Optimizer.Logic.Storage;
 using SeldeTix.Platforms.MultiServer;
@@ -128,6 +129,11 @@ namespace WelriLioSeldeTix.Tests
             var file = Path.Combine(StorageTests.NewTree("web-failed"), "a.txt");
             Assert.False(new WebAPIStorageManager(Host + "nothere").UploadFile(file, "x/a.txt"));
             Assert.False(new WebAPIStorageManager("http://127.0.0.1:1/fm").UploadFile(file, "x/a.txt"));
+
+            // Files that fail to upload are left out of the mirror's log.
+            var log = new StringBuilder();
+            StorageManagerFactory.UploadDirectory(Path.GetDirectoryName(file), "x", new WebAPIStorageManager(Host + "nothere"), log);
+            Assert.Equal(">>:x/sub\n", log.ToString().Replace("\r", ""));
         }
     }
 }

@@ -68,8 +68,6 @@ namespace SeldeTix.Optimizer.Logic.Storage
                 // existing.
                 var existsFiles = myStorage.ExploreDirectory(ToDir).Select(p => Path.GetFileName(p));
 
-                // enforce applies only to the top level; the recursive call always passes false,
-                // so files already in subfolders are skipped.
                 if (!enforce)
                 {
                     files = files.Where(p => !existsFiles.Contains(Path.GetFileName(p))).ToArray();
@@ -80,10 +78,8 @@ namespace SeldeTix.Optimizer.Logic.Storage
                     string fileName = Path.GetFileName(file);
                     string cloudFilePath = ToDir + "/" + fileName;
 
-                    // The bool result is ignored, so a failed upload is still written to the log.
-                    myStorage.UploadFile(file, cloudFilePath);
-
-                    if (logger!=null)
+                    // Only a file that was uploaded is written to the log.
+                    if (myStorage.UploadFile(file, cloudFilePath) && logger!=null)
                     {
                         logger.AppendLine("*>:"+cloudFilePath);
                     }
@@ -103,7 +99,7 @@ namespace SeldeTix.Optimizer.Logic.Storage
                         logger.AppendLine(">>:" + cloudSubdirectoryPath);
                     }
 
-                    UploadDirectory(subdirectory, cloudSubdirectoryPath, myStorage, logger, false);
+                    UploadDirectory(subdirectory, cloudSubdirectoryPath, myStorage, logger, enforce);
                 }
             }
             catch (Exception ee)
