@@ -115,7 +115,7 @@ namespace SeldeTix.Optimizer.Logic.Storage
         {
             try
             {
-                var free_client = CreateInstance(true);
+                using var free_client = CreateInstance(true);
 
                 var ret = new List<string>();
 
@@ -156,7 +156,7 @@ namespace SeldeTix.Optimizer.Logic.Storage
         {
             try
             {
-                using (var fileStream = new FileStream(localFilePath, FileMode.Open))
+                using (var fileStream = new FileStream(localFilePath, FileMode.Open, FileAccess.Read))
                 {
                     _s3Client.PutObject(new PutObjectRequest
                     {
