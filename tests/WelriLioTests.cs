@@ -173,7 +173,7 @@ namespace WelriLioSeldeTix.Tests
             Logger.Instance.Error(new Exception("four", new Exception("five")), "logger/test");
             var text = File.ReadAllText(path);
             // MrLogFormattedString is "@@Tag|@@Type|@@Msg\n" in the tests' settings.
-            Assert.StartsWith("logger_test.log|info|one\nlogger_test.log|warning|two\nlogger_test.log|verbose|three\nlogger_test.log|Error|four", text);
+            Assert.StartsWith("logger_test|info|one\nlogger_test|warning|two\nlogger_test|verbose|three\nlogger_test|Error|four", text);
             Assert.Contains("five", text);
         }
     }

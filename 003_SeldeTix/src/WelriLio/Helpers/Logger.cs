@@ -67,12 +67,11 @@ namespace Welrilio.Helpers
 				try
 				{
 					procName = Process.GetCurrentProcess().ProcessName;
-					// Under IIS the process name is the host process, so the assembly name is used
-					// to tell sites apart.
+					// Under IIS the process name is the host process, so the application domain's
+					// name, which holds the site's id and path, is used to tell sites apart.
 					if (procName == "w3wp" || procName == "iisexpress")
 					{
-						// Retrieves the name of the assembly
-						procName = Assembly.GetExecutingAssembly().GetName().Name;
+						procName = AppDomain.CurrentDomain.FriendlyName;
 
 					}
 					//Another approach for entry assmbly
@@ -213,8 +212,7 @@ namespace Welrilio.Helpers
 			// Anything other than a letter, digit, underscore or hyphen becomes "_", which keeps
 			// the tag from forming a path.
 			Tag = Regex.Replace(Tag, @"[^\w\-]", "_");
-			Tag = Tag + ".log";
-			return Path.Combine(logPath, Tag);
+			return Path.Combine(logPath, Tag + ".log");
 		}
 	}
 }
