@@ -41,7 +41,7 @@ namespace SeldeTix.Platforms.MultiServer.Helpers
 			{
 				get
 				{
-					return Rheaders;
+					return headers;
 				}
 			}
 
@@ -52,7 +52,7 @@ namespace SeldeTix.Platforms.MultiServer.Helpers
 			{
 				get
 				{
-					return rheader;
+					return header;
 				}
 			}
 
@@ -71,21 +71,21 @@ namespace SeldeTix.Platforms.MultiServer.Helpers
 					mimeParts.Append("--");
 					mimeParts.Append(boundary);
 					mimeParts.Append("\r\n");
-					foreach (string key in Rheaders.AllKeys)
+					foreach (string key in headers.AllKeys)
 					{
 						mimeParts.Append(key);
 						mimeParts.Append(": ");
-						mimeParts.Append(Rheaders[key] + "\r\n");
+						mimeParts.Append(headers[key] + "\r\n");
 					}
 					mimeParts.Append("\r\n");
-					rheader = Encoding.UTF8.GetBytes(mimeParts.ToString());
+					header = Encoding.UTF8.GetBytes(mimeParts.ToString());
 					// Data must be set and seekable here, because reading Data.Length on a null or
 					// non-seekable stream throws.
-					return rheader.Length + Data.Length + 2;
+					return header.Length + Data.Length + 2;
 				}
 				catch (Exception ex)
 				{
-					// On failure the size counts as 0 and rheader may stay null, which makes the
+					// On failure the size counts as 0 and header may stay null, which makes the
 					// later write in Upload throw.
 					Logger.Instance.Error(ex, "");
 				}
@@ -98,10 +98,10 @@ namespace SeldeTix.Platforms.MultiServer.Helpers
 			public Stream Data { get; set; }
 
 			/// <summary>
-			/// Defines the Rheaders
+			/// Defines the headers
 			/// </summary>
-			private NameValueCollection Rheaders = new NameValueCollection();
-			private byte[] rheader;
+			private NameValueCollection headers = new NameValueCollection();
+			private byte[] header;
 		}
 
 
@@ -118,15 +118,13 @@ namespace SeldeTix.Platforms.MultiServer.Helpers
 		public UploadResponse Upload(string url, NameValueCollection requestHeaders, NameValueCollection requestParameters, List<byte[]> files, WebClientWithTimeout client, string FileFeildName = null)
 		{
 			// Without a field name, a random GUID is used as the field name for every file.
-			if (!string.IsNullOrWhiteSpace(FileFeildName))
-				FileFeildName = FileFeildName;
-			else
+			if (string.IsNullOrWhiteSpace(FileFeildName))
 				FileFeildName = Guid.NewGuid().ToString();
 
 			List<MimePart> mimeParts = new List<MimePart>();
 			// The parts are built and the client headers set before the body is written; Header
 			// exists only after GenerateHeaderFooterData has run.
-			PrePareRequest(requestHeaders, requestParameters, files, client, FileFeildName, mimeParts, out byte[] _footer, out byte[] buffer, out byte[] afterFile);
+			PrepareRequest(requestHeaders, requestParameters, files, client, FileFeildName, mimeParts, out byte[] footer, out byte[] buffer, out byte[] afterFile);
 			try
 			{
 				int read;
@@ -143,7 +141,7 @@ namespace SeldeTix.Platforms.MultiServer.Helpers
 						part.Data.Dispose();
 						ms.Write(afterFile, 0, afterFile.Length);
 					}
-					ms.Write(_footer, 0, _footer.Length);
+					ms.Write(footer, 0, footer.Length);
 					// The whole body is buffered, so memory use grows with the total file size.
 					byte[] resp = client.UploadData(url, ms.ToArray());
 					string responseBody = Encoding.UTF8.GetString(resp);
@@ -155,7 +153,7 @@ namespace SeldeTix.Platforms.MultiServer.Helpers
 			}
 			catch (Exception ex)
 			{
-				Welrilio.Helpers.Logger.Instance.Info("First Hit exception");
+				Logger.Instance.Info("First Hit exception");
 				Logger.Instance.Error(ex);
 				// Streams that were never read are still disposed here; disposing them a second
 				// time does nothing.
@@ -188,18 +186,18 @@ namespace SeldeTix.Platforms.MultiServer.Helpers
 			try
 			{
 				WebException webException = ex as WebException;
-				Welrilio.Helpers.Logger.Instance.Info("Pass webException");
+				Logger.Instance.Info("Pass webException");
 				// A null webException would throw at this point and fall into the catch below.
 				HttpWebResponse response = webException.Response as HttpWebResponse;
-				Welrilio.Helpers.Logger.Instance.Info("Pass Passresponse");
+				Logger.Instance.Info("Pass Passresponse");
 				if (webException != null && response != null)
 				{
 					string responseBody;
-					using (var r = new System.IO.StreamReader(response.GetResponseStream(), Encoding.UTF8))
+					using (var reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
 					{
-						responseBody = r.ReadToEnd();
+						responseBody = reader.ReadToEnd();
 					}
-					Welrilio.Helpers.Logger.Instance.Info("Pass streamreader");
+					Logger.Instance.Info("Pass streamreader");
 					return new UploadResponse(response.StatusCode, responseBody);
 				}
 				else
@@ -215,7 +213,7 @@ namespace SeldeTix.Platforms.MultiServer.Helpers
 			}
 		}
 
-		private static void PrePareRequest(NameValueCollection requestHeaders, NameValueCollection requestParameters, List<byte[]> files, WebClientWithTimeout client, string FileFeildName, List<MimePart> MimeParts, out byte[] _footer, out byte[] buffer, out byte[] afterFile)
+		private static void PrepareRequest(NameValueCollection requestHeaders, NameValueCollection requestParameters, List<byte[]> files, WebClientWithTimeout client, string FileFeildName, List<MimePart> mimeParts, out byte[] footer, out byte[] buffer, out byte[] afterFile)
 		{
 			// Headers.Add appends, so reusing the same client adds the headers again on every
 			// call.
@@ -229,22 +227,20 @@ namespace SeldeTix.Platforms.MultiServer.Helpers
 			foreach (string key in requestParameters.AllKeys)
 			{
 				MimePart part = new MimePart();
-				Welrilio.Helpers.Logger.Instance.Info("data key: " + key + " = " + requestParameters[key]);
+				Logger.Instance.Info("data key: " + key + " = " + requestParameters[key]);
 				part.Headers["Content-Disposition"] = "form-data; name=\"" + key + "\"";
 				part.Data = new MemoryStream(Encoding.UTF8.GetBytes(requestParameters[key]));
-				MimeParts.Add(part);
+				mimeParts.Add(part);
 			}
 
 			foreach (byte[] file in files)
 			{
-				{
-					MimePart part = new MimePart();
-					Welrilio.Helpers.Logger.Instance.Info($"files: {file}   ");
-					part.Headers["Content-Disposition"] = "form-data; name=\"" + FileFeildName + "\"; filename=\"" + Guid.NewGuid().ToString() + "\"";
-					part.Headers["Content-Type"] = "application/octet-stream";
-					part.Data = new MemoryStream(file);
-					MimeParts.Add(part);
-				}
+				MimePart part = new MimePart();
+				Logger.Instance.Info($"files: {file}   ");
+				part.Headers["Content-Disposition"] = "form-data; name=\"" + FileFeildName + "\"; filename=\"" + Guid.NewGuid().ToString() + "\"";
+				part.Headers["Content-Type"] = "application/octet-stream";
+				part.Data = new MemoryStream(file);
+				mimeParts.Add(part);
 			}
 			// The boundary is built from the current tick count in hex, so each call gets a new
 			// one.
@@ -252,8 +248,8 @@ namespace SeldeTix.Platforms.MultiServer.Helpers
 			client.Headers.Add(HttpRequestHeader.ContentType, "multipart/form-data; boundary=" + boundary);
 			long length = 0;
 			// The closing delimiter carries the trailing "--" that ends the multipart body.
-			_footer = Encoding.UTF8.GetBytes("--" + boundary + "--\r\n");
-			foreach (MimePart part in MimeParts)
+			footer = Encoding.UTF8.GetBytes("--" + boundary + "--\r\n");
+			foreach (MimePart part in mimeParts)
 			{
 				length += part.GenerateHeaderFooterData(boundary);
 			}
