@@ -58,9 +58,9 @@ namespace SeldeTix.Platforms.MultiServer
 		protected override WebRequest GetWebRequest(Uri uri)
 		{
 			// WebClient has no timeout of its own, so it is applied to each request it creates.
-			var w = base.GetWebRequest(uri);
-			w.Timeout = Timeout;
-			return w;
+			var request = base.GetWebRequest(uri);
+			request.Timeout = Timeout;
+			return request;
 		}
 	}
 }

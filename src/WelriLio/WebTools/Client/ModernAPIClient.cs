@@ -108,9 +108,9 @@ namespace WelriLio.WebTools.Client
                     Security.SecureRequest(data);
                     // Appends with "&" if the URL already has a query, otherwise with "?". For
                     // example, "/a?x=1" becomes "/a?x=1&..." and "/a" becomes "/a?...".
-                    var t = targetUrl.Contains("?") == false ? "?" : "&";
+                    var separator = targetUrl.Contains("?") == false ? "?" : "&";
                     var query = URLHelpers.ToQueryString(data);
-                    targetUrl += t + query;
+                    targetUrl += separator + query;
                 }
                 // The reply bytes are decoded as UTF-8 before JSON parsing.
                 var jsonResponse = Encoding.UTF8.GetString(web.UploadFile(targetUrl, fileName));
@@ -266,9 +266,9 @@ namespace WelriLio.WebTools.Client
                 if (parameters is { Count: > 0 })
                 {
                     // Uses "&" when the route already has its own query, otherwise "?".
-                    var t = targetUrl.Contains("?") == false ? "?" : "&";
+                    var separator = targetUrl.Contains("?") == false ? "?" : "&";
                     var query = URLHelpers.ToQueryString(parameters);
-                    targetUrl += t + query;
+                    targetUrl += separator + query;
                 }
 
                 // The reply is downloaded as a string and parsed directly into the envelope.

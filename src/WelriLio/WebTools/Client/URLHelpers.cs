@@ -16,19 +16,19 @@ namespace WelriLio.WebTools.Client
 	{
 		public static string UrlCombine(string url, params string[] urls)
 		{
-			foreach (string w in urls)
+			foreach (string part in urls)
 			{
 				if (!url.EndsWith("/"))
 				{
 					url += "/";
 				}
-				if (w.StartsWith("/"))
+				if (part.StartsWith("/"))
 				{
-					url += w.Substring(1);
+					url += part.Substring(1);
 				}
 				else
 				{
-					url += w;
+					url += part;
 				}
 			}
 
@@ -140,8 +140,7 @@ namespace WelriLio.WebTools.Client
 				typeof(bool),
 				typeof(long),
 				typeof(float),
-				typeof(decimal),
-				typeof(float)
+				typeof(decimal)
 			};
 
 			return obj.GetType()
@@ -155,7 +154,7 @@ namespace WelriLio.WebTools.Client
 
 		private static object ConvertValue(object value, Type type)
 		{
-			if (type == typeof(float) || type == typeof(float))
+			if (type == typeof(float))
 			{
 				return Convert.ToDouble(value);
 			}

@@ -1,4 +1,3 @@
-using WelriLio.WebTools.Contracts;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -152,10 +151,10 @@ namespace WelriLio.WebTools.Contracts
                 }
 
 
-                var AliasAttribute = param.GetCustomAttributes(typeof(AliasAttribute), false).FirstOrDefault() as AliasAttribute;
-                if (AliasAttribute != null && !string.IsNullOrWhiteSpace(AliasAttribute.AliasName))
+                var aliasAttribute = param.GetCustomAttributes(typeof(AliasAttribute), false).FirstOrDefault() as AliasAttribute;
+                if (aliasAttribute != null && !string.IsNullOrWhiteSpace(aliasAttribute.AliasName))
                 {
-                    AliasDictonary[param.Name] = AliasAttribute.AliasName;
+                    AliasDictonary[param.Name] = aliasAttribute.AliasName;
                 }
 
 
