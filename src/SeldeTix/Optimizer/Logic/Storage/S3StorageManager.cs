@@ -51,21 +51,21 @@ namespace SeldeTix.Optimizer.Logic.Storage
         {
             try
             {
-                var teurl = _serviceURL;
+                var serviceUrl = _serviceURL;
 
 
                 // Only listing asks for the trimmed URL; uploads, downloads and deletes use the
                 // URL as configured.
                 if(fixurl)
                 {
-                    var lastIndex = teurl.LastIndexOf("/");
-                    teurl = teurl.Substring(0, lastIndex + 1);
+                    var lastIndex = serviceUrl.LastIndexOf("/");
+                    serviceUrl = serviceUrl.Substring(0, lastIndex + 1);
                 }
 
 
                 var config = new AmazonS3Config
                 {
-                    ServiceURL = teurl,
+                    ServiceURL = serviceUrl,
                     ForcePathStyle = true
                 };
 
@@ -115,9 +115,9 @@ namespace SeldeTix.Optimizer.Logic.Storage
         {
             try
             {
-                using var free_client = CreateInstance(true);
+                using var listClient = CreateInstance(true);
 
-                var ret = new List<string>();
+                var keys = new List<string>();
 
                 string token = null;
                 do
@@ -130,15 +130,15 @@ namespace SeldeTix.Optimizer.Logic.Storage
                         MaxKeys = int.MaxValue
                     };
 
-                    ListObjectsV2Response response = free_client.ListObjectsV2(request);
+                    ListObjectsV2Response response = listClient.ListObjectsV2(request);
 
-                    ret.AddRange(response.S3Objects?.Select(obj => obj.Key) ?? new string[0]);
+                    keys.AddRange(response.S3Objects?.Select(obj => obj.Key) ?? new string[0]);
 
                     token = response.NextContinuationToken;
                 } while (!string.IsNullOrEmpty(token));
 
                 Console.WriteLine("Contents of directory '" + directoryName + "':");
-                return ret;
+                return keys;
             }
             catch (Exception ee)
             {

@@ -20,7 +20,7 @@ namespace SeldeTix.Optimizer.Logic.Storage
                 // is skipped.
                 if (useproxy)
                 {
-                    return new Logic.Storage.ProxyStorageManager(storageType);
+                    return new ProxyStorageManager(storageType);
                 }
                 else
                 {

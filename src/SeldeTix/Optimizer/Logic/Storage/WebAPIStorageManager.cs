@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Net;
 using System.Text;
 
@@ -106,10 +105,6 @@ namespace SeldeTix.Optimizer.Logic.Storage
         {
             try
             {
-                // The file is read fully once but never used; the upload below reads it again from
-                // the path.
-                byte[] fileData = File.ReadAllBytes(localFilePath);
-
                 var fileUploader = new FileUploader();
 
                 var url = _baseUrl + $"/FileStorage/UploadFile?destPath={WebUtility.UrlEncode(remoteFilePath)}";
@@ -130,8 +125,7 @@ namespace SeldeTix.Optimizer.Logic.Storage
             try
             {
                 // Any HTTP error status throws and gives null, the same as a transport failure.
-                var result = _client.DownloadData(_baseUrl + $"/FileStorage/DownloadFile?filePath={WebUtility.UrlEncode(remoteFilePath)}");
-                return result;
+                return _client.DownloadData(_baseUrl + $"/FileStorage/DownloadFile?filePath={WebUtility.UrlEncode(remoteFilePath)}");
             }
             catch (Exception ee)
             {
