@@ -27,7 +27,7 @@ namespace Welrilio.Helpers
 				// throws.
 				MrConfigRootPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "config");
 			}
-			catch (System.Exception)
+			catch (Exception)
 			{
 				MrConfigRootPath = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
 			}               

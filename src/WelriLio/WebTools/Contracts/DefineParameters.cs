@@ -5,9 +5,9 @@ using System.Reflection;
 
 namespace WelriLio.WebTools.Contracts
 {
-    [System.AttributeUsage(System.AttributeTargets.Property,
+    [AttributeUsage(AttributeTargets.Property,
                 Inherited = false, AllowMultiple = true)]
-    public class AllowNullAttribute : System.Attribute
+    public class AllowNullAttribute : Attribute
     {
         public bool allowNull { get; }
 
@@ -23,9 +23,9 @@ namespace WelriLio.WebTools.Contracts
 
     }
 
-    [System.AttributeUsage(System.AttributeTargets.Property,
+    [AttributeUsage(AttributeTargets.Property,
                Inherited = false, AllowMultiple = true)]
-    public class AliasAttribute : System.Attribute
+    public class AliasAttribute : Attribute
     {
         public string AliasName { get; }
 

@@ -21,7 +21,7 @@ namespace WelriLio.WebTools.Contracts
 
             Func<string, string> Encrypt = (value) =>
             {
-                return Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(value));
+                return Convert.ToBase64String(Encoding.UTF8.GetBytes(value));
             };
 
             return "<input type=\"hidden\" id=\"MemOptimizeMethod\" value=\"" + Encrypt(SecurityParam) + "\" />\n" +
